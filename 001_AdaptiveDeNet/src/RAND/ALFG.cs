@@ -22,7 +22,7 @@ namespace AdaptiveDeNet.RAND
         /// </summary>
         long[,] A = new long[55, 55];
         long[,] temp = new long[55, 55];
-        object locker = new object();
+        static object locker = new object();
 
         public ALFG()
         {
@@ -30,7 +30,7 @@ namespace AdaptiveDeNet.RAND
             {
                 // The first instance seeds a shared table and computes A^(2^32); every later
                 // instance copies the shared table and multiplies it by that matrix, starting 2^32
-                // steps further on.
+                // steps further on, and leaves its table as the shared one for the next.
                 if (firstStream)
                 {
                     MersenneTwister mt = new MersenneTwister((ulong)DateTime.Now.Ticks);
@@ -44,15 +44,18 @@ namespace AdaptiveDeNet.RAND
 
                     initA(A);
                     initIdent();
-                    // The result accumulates in the static identMatrix, which later instances
-                    // reuse in vectMul.
+                    // The result accumulates in identMatrix and is kept as jumpMatrix, which
+                    // later instances apply in vectMul.
                     mpow(1L << 32);
+                    jumpMatrix = (long[,])identMatrix.Clone();
                     firstStream = false;
                 }
                 else
                 {
                     Buffer.BlockCopy(sharedTable, 0, lagTable, 0, _k << 3);
+                    identMatrix = (long[,])jumpMatrix.Clone();
                     vectMul();
+                    Buffer.BlockCopy(lagTable, 0, sharedTable, 0, _k << 3);
                 }
 
             }
@@ -106,10 +109,11 @@ namespace AdaptiveDeNet.RAND
             }
         }
         /// <summary>
-        /// Static and shared by all instances, so jumpAhead on one instance changes the jump matrix
-        /// used by later constructors.
+        /// Each instance's own, so jumpAhead moves only this instance; the 2^32 jump shared by the
+        /// constructors stays in jumpMatrix.
         /// </summary>
-        static long[,] identMatrix = new long[55,55];
+        long[,] identMatrix = new long[55,55];
+        static long[,] jumpMatrix;
 
         public void jumpAhead(int num)
         {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Numerics;
 
 namespace AdaptiveDeNet.RAND
 {
@@ -49,10 +50,10 @@ namespace AdaptiveDeNet.RAND
             int n = iterNum - 1;
             long m = Lmul(n);
             long ret1, ret2;
-            ret1 = (m * _prevState) % m1;
-            // The division by b is exact only before reduction; m here is already reduced mod
-            // 2^32.
-            ret2 = (m - 1) * c / b;
+            ret1 = (long)((ulong)m * (ulong)_prevState % (ulong)m1);
+            // (a^n - 1)/(a - 1) comes from a^n reduced mod (a - 1)*2^32, where the division is
+            // exact.
+            ret2 = (long)((BigInteger.ModPow(a, n, b * m1) - 1) / b) * c % m1;
             _prevState = (ret1 + ret2) % m1;
         }
 
