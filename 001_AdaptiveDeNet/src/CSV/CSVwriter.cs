@@ -26,9 +26,11 @@ namespace AdaptiveDeNet.CSV
         {
             DateTime date = DateTime.Now;
             string format = "yyyy-d-MM";
-            // Any directory named in fileName must already exist, or StreamWriter throws. A file
-            // with the same name and date is overwritten.
-            TextWriter writer = new StreamWriter($"{fileName} {date.ToString(format)}.csv");
+            // A directory named in fileName is created when missing. A file with the same name and
+            // date is overwritten.
+            string path = Path.GetFullPath($"{fileName} {date.ToString(format)}.csv");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            TextWriter writer = new StreamWriter(path);
 
             records.Sort();
 

@@ -223,12 +223,15 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    uint unmanagedId = GetCurrentThreadId();
-                    // The pool thread is found by its native id in the process thread list. The
-                    // affinity is set on that ProcessThread, which the managed Thread object does
-                    // not expose.
-                    ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
-                    thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    if (OperatingSystem.IsWindows())
+                    {
+                        uint unmanagedId = GetCurrentThreadId();
+                        // The pool thread is found by its native id in the process thread list.
+                        // The affinity is set on that ProcessThread, which the managed Thread
+                        // object does not expose.
+                        ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
+                        thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    }
 
                     // The benchmark evaluator is built for 30 dimensions, and every call below
                     // passes 30. dim must therefore be 30 for the trial vector to match.
@@ -368,8 +371,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 trialsPopHolder[fitnessPointer] = fTrial;
                                 Array.Copy(x, 0, trialsPopHolder, popPointer, dim);
                                 // When the archive is full, a replaced parent overwrites a random
-                                // slot under the lock. Otherwise it is appended and the count is
-                                // raised with Interlocked.
+                                // slot under the lock. Otherwise it is appended, and the count is
+                                // raised, under the same lock.
                                 if (sizeA >= N)
                                 {
                                     int spinner2 = localStream.Next(N);
@@ -383,8 +386,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 }
                                 else if (sizeA < N)
                                 {
-                                    Array.Copy(mainPopHolder, popPointer, A, populationPointers[sizeA], dim);
-                                    Interlocked.Increment(ref sizeA);
+                                    lock (locker)
+                                    {
+                                        // Checked again under the lock, since another worker may have taken the last
+                                        // free slot in the meantime.
+                                        int slot = sizeA < N ? sizeA++ : localStream.Next(N);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
+                                    }
                                 }
                                 // Only successful trials write their Cr and F. A slot keeps the
                                 // value from its member's last success until it is overwritten,
@@ -690,8 +698,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 }
                                 else if (sizeA < N)
                                 {
-                                    Array.Copy(mainPopHolder, popPointer, A, populationPointers[sizeA], dim);
-                                    Interlocked.Increment(ref sizeA);
+                                    lock (locker)
+                                    {
+                                        // Checked again under the lock, since another worker may have taken the last
+                                        // free slot in the meantime.
+                                        int slot = sizeA < N ? sizeA++ : localStream.Next(N);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
+                                    }
                                 }
                                 Scr[SArchivePointers[n]] = popCr;
                                 Sf[SArchivePointers[n]] = popF;
@@ -969,8 +982,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 }
                                 else if (sizeA < N)
                                 {
-                                    Array.Copy(mainPopHolder, popPointer, A, populationPointers[sizeA], dim);
-                                    Interlocked.Increment(ref sizeA);
+                                    lock (locker)
+                                    {
+                                        // Checked again under the lock, since another worker may have taken the last
+                                        // free slot in the meantime.
+                                        int slot = sizeA < N ? sizeA++ : localStream.Next(N);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
+                                    }
                                 }
                                 Scr[SArchivePointers[n]] = popCr;
                                 Sf[SArchivePointers[n]] = popF;
@@ -1232,9 +1250,12 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    uint unmanagedId = GetCurrentThreadId();
-                    ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
-                    thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    if (OperatingSystem.IsWindows())
+                    {
+                        uint unmanagedId = GetCurrentThreadId();
+                        ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
+                        thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    }
 
                     // The evaluator is created per worker, so no thread shares one during
                     // evaluation.
@@ -1320,9 +1341,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             int popPointer = tpPadding + (n * (dim + 1)) + (iThread * tpSpacing);
                             int fitnessPointer = popPointer + dim;
                             #region mutate
-                            // Strategy indices up to 6 use binomial crossover. Higher indices use
-                            // the exponential branch below.
-                            if (decidedStrategy <= 6)
+                            // Strategy indices 0–5 use binomial crossover, 6–11 the exponential
+                            // branch below.
+                            if (decidedStrategy < 6)
                             {
                                 int p1 = popPointer;
                                 int j = 0;
@@ -1347,7 +1368,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             else
                             {
                                 int j = jrand;
-                                if (decidedStrategy > 6)
+                                if (decidedStrategy >= 6)
                                 {
                                     // x is cleared first so that no value from the previous trial
                                     // survives. The branches below then fill every component,
@@ -1370,7 +1391,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                         j++;
                                     } while ((localStream.NextDouble() <= cr) && (j < dim));
 
-                                    if (j == dim - 1)
+                                    if (j == dim)
                                     {
                                         j = 0;
                                         // A run that reaches the last index wraps to component 0
@@ -1653,7 +1674,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             int popPointer = tpPadding + (n * (dim + 1)) + (iThread * tpSpacing);
                             int fitnessPointer = popPointer + dim;
                             #region mutate
-                            if (decidedStrategy <= 6)
+                            if (decidedStrategy < 6)
                             {
                                 int p1 = popPointer;
                                 int j = 0;
@@ -1678,7 +1699,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             else
                             {
                                 int j = jrand;
-                                if (decidedStrategy > 6)
+                                if (decidedStrategy >= 6)
                                 {
                                     for (int i = 0; i < x.Length; i++)
                                     {
@@ -1695,7 +1716,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                         j++;
                                     } while ((localStream.NextDouble() <= cr) && (j < dim));
 
-                                    if (j == dim - 1)
+                                    if (j == dim)
                                     {
                                         j = 0;
                                         do
@@ -1966,7 +1987,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             int popPointer = tpPadding + (n * (dim + 1)) + (iThread * tpSpacing);
                             int fitnessPointer = popPointer + dim;
                             #region mutate
-                            if (decidedStrategy <= 6)
+                            if (decidedStrategy < 6)
                             {
                                 int p1 = popPointer;
                                 int j = 0;
@@ -1991,7 +2012,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             else
                             {
                                 int j = jrand;
-                                if (decidedStrategy > 6)
+                                if (decidedStrategy >= 6)
                                 {
                                     for (int i = 0; i < x.Length; i++)
                                     {
@@ -2008,7 +2029,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                         j++;
                                     } while ((localStream.NextDouble() <= cr) && (j < dim));
 
-                                    if (j == dim - 1)
+                                    if (j == dim)
                                     {
                                         j = 0;
                                         do
@@ -2165,7 +2186,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         /// The row order must match the mutation split: the binomial settings fill rows 0–5, then
         /// the exponential ones fill rows 6–11.
         /// </summary>
-        private double[][] GetControlParameters(int dim)
+        internal static double[][] GetControlParameters(int dim)
         {
             double[][] controlParameters = new double[12][];
             for (int i = 0; i < controlParameters.Length; i++)
@@ -2206,7 +2227,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         /// and 1. With d = 2, v1 = 0.75, v2 = 0.625 and v3 = 0.875. For v1 the polynomial is x² −
         /// 1.5x + 0.5, whose roots are 0.5 and 1, so 0.5 is returned.
         /// </summary>
-        private double[] GetExpCrValues(int _dim)
+        private static double[] GetExpCrValues(int _dim)
         {
             double[] t3 = new double[3];
             double dim = (double)_dim;
@@ -2310,9 +2331,12 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 new Thread(new ThreadStart(() =>
                 {
-                    // These overloads pin worker i to core i through the native mask 1 << i. The
-                    // uint shift allows at most 32 workers.
-                    SetThreadAffinityMask(GetCurrentThread(), new UIntPtr((uint)1 << iThread));
+                    // On Windows these overloads pin worker i to core i through the native mask
+                    // 1 << i. The uint shift allows at most 32 workers.
+                    if (OperatingSystem.IsWindows())
+                    {
+                        SetThreadAffinityMask(GetCurrentThread(), new UIntPtr((uint)1 << iThread));
+                    }
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
@@ -2390,6 +2414,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                         mreslis[iThread].Set();
                         #endregion
                     } while (condition);
+                    outerCountdown.Signal();
                 }))
                 { IsBackground = true, Priority = ThreadPriority.Highest }.Start();
             }
@@ -2420,6 +2445,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[j].Set();
                 }
+                outerCountdown.Wait();
                 return new Result()
                 {
                     FuncEvals = popEvals,
@@ -2506,7 +2532,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 new Thread(new ThreadStart(() =>
                 {
-                    SetThreadAffinityMask(GetCurrentThread(), new UIntPtr((uint)1 << iThread));
+                    if (OperatingSystem.IsWindows())
+                    {
+                        SetThreadAffinityMask(GetCurrentThread(), new UIntPtr((uint)1 << iThread));
+                    }
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
@@ -2582,6 +2611,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                         mreslis[iThread].Set();
                         #endregion
                     } while (condition);
+                    outerCountdown.Signal();
                 }))
                 { IsBackground = true, Priority = ThreadPriority.Highest }.Start();
             }
@@ -2612,6 +2642,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[j].Set();
                 }
+                outerCountdown.Wait();
                 return new Result()
                 {
                     FuncEvals = popEvals,
@@ -2712,10 +2743,12 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int popLimit = N - 1;
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
-                    uint unmanagedId = GetCurrentThreadId();
-
-                    ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
-                    thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    if (OperatingSystem.IsWindows())
+                    {
+                        uint unmanagedId = GetCurrentThreadId();
+                        ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
+                        thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    }
 
                     CEC14func cec14func = new CEC14func(30, funcNum);
 
@@ -2942,9 +2975,12 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    uint unmanagedId = GetCurrentThreadId();
-                    ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
-                    thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    if (OperatingSystem.IsWindows())
+                    {
+                        uint unmanagedId = GetCurrentThreadId();
+                        ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
+                        thread.ProcessorAffinity = (IntPtr)affinity[iThread];
+                    }
 
                     CEC14func cec14func = new CEC14func(30, funcNum);
                     double[] trialsPoint = new double[dim];
