@@ -388,8 +388,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 {
                                     lock (locker)
                                     {
-                                        // Checked again under the lock, since another worker may have taken the last
-                                        // free slot in the meantime.
+                                        // Checked again under the lock: another worker may
+                                        // have taken the last free slot meanwhile.
                                         int slot = sizeA < N ? sizeA++ : localStream.Next(N);
                                         Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
                                     }
@@ -700,8 +700,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 {
                                     lock (locker)
                                     {
-                                        // Checked again under the lock, since another worker may have taken the last
-                                        // free slot in the meantime.
+                                        // Checked again under the lock: another worker may
+                                        // have taken the last free slot meanwhile.
                                         int slot = sizeA < N ? sizeA++ : localStream.Next(N);
                                         Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
                                     }
@@ -984,8 +984,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 {
                                     lock (locker)
                                     {
-                                        // Checked again under the lock, since another worker may have taken the last
-                                        // free slot in the meantime.
+                                        // Checked again under the lock: another worker may
+                                        // have taken the last free slot meanwhile.
                                         int slot = sizeA < N ? sizeA++ : localStream.Next(N);
                                         Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
                                     }
