@@ -214,8 +214,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     #region Node Parameters
                     // The handle is created here, before countdown.Signal. The coordinator does
                     // not touch lockers until countdown.Wait returns, so it never reads a null
-                    // element.
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    // element. It starts unset, so even the first pass waits for the coordinator.
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     // These bounds match the chunks used to build populationPointers. Each thread
                     // writes only its own members' slots in trialsPopHolder.
                     int nChunkStart = N * iThread / threadCount;
@@ -582,7 +582,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
                     #region Node Parameters
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int dimLimit = dim - 1;
@@ -866,7 +866,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
                     #region Node Parameters
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int dimLimit = dim - 1;
@@ -1241,7 +1241,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
                     int tpSpacing = 16;
                     int nChunkStart = N * iThread / threadCount;
@@ -1593,7 +1593,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
                     int tpSpacing = 16;
                     int nChunkStart = N * iThread / threadCount;
@@ -1906,7 +1906,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
                     int tpSpacing = 16;
                     int nChunkStart = N * iThread / threadCount;
@@ -2737,7 +2737,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
@@ -2968,7 +2968,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
@@ -3218,7 +3218,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
@@ -3448,7 +3448,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 int iThread = g;
                 System.Threading.ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    lockers[iThread] = new ManualResetEventSlim(true);
+                    lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
                     int nChunkEnd = N * (iThread + 1) / threadCount;
                     int popLimit = N - 1;
