@@ -17,7 +17,7 @@ namespace AdaptiveDeNet.RAND
         }
 
         /// <summary>
-        /// Uniform on [0, 1].
+        /// Uniform on [0, 1]; MathNet's draw never reaches 1 itself.
         /// </summary>
         public double genrand_real1()
         {
