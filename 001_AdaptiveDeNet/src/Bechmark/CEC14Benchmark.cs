@@ -60,7 +60,7 @@ namespace AdaptiveDeNet.Bechmark
                 }
                 Console.WriteLine($"func {funcNum} completed");
                 CSVwriter writer = new CSVwriter();
-                writer.WriteCEC14Results("jDeParallel/" + $"paraCEC14 func {funcNum}", records, timeElapsed);
+                writer.WriteCEC14Results("jDeSequential/" + $"seqCEC14 func {funcNum}", records, timeElapsed);
                 // Cleared after writing so that the next function's file holds only its own runs.
                 records.Clear();
                 timeElapsed.Clear();
@@ -189,7 +189,7 @@ namespace AdaptiveDeNet.Bechmark
                 }
                 Console.WriteLine($"func {funcNum} completed");
                 CSVwriter writer = new CSVwriter();
-                writer.WriteCEC14Results("jDeSequential/" + $"seqCEC14 func {funcNum}", records, timeElapsed);
+                writer.WriteCEC14Results("jDeParallel/" + $"paraCEC14 func {funcNum}", records, timeElapsed);
                 records.Clear();
                 timeElapsed.Clear();
             }
@@ -237,8 +237,7 @@ namespace AdaptiveDeNet.Bechmark
         }
 
         /// <summary>
-        /// Multithreaded DE/rand/1/bin on functions 1 to 4, 15 runs each. The last two arguments
-        /// are 24 * 100 = 2400 and the thread count 24.
+        /// Multithreaded DE/rand/1/bin with 24 worker threads on functions 1 to 4, 15 runs each.
         /// </summary>
         public void deRand1BinBenchParallel()
         {
@@ -253,11 +252,12 @@ namespace AdaptiveDeNet.Bechmark
                 {
 
                     AdaptiveDeNet.DifferentialEvolution.MultiThreaded.Optimizer opt = new AdaptiveDeNet.DifferentialEvolution.MultiThreaded.Optimizer(suite.Function);
+                    opt.ThreadCount = numOfThreads;
 
                     Stopwatch sw = new Stopwatch();
 
                     sw.Start();
-                    var result = opt.de_rand_1_bin(0.5, 0.5, suite.LowerBound, suite.UpperBound, suite.MaxEvals, suite.Dim, suite.N, suite.MyEpps, suite.FESmultipliers, numOfThreads * multi, numOfThreads);
+                    var result = opt.de_rand_1_bin(0.5, 0.5, suite.LowerBound, suite.UpperBound, suite.MaxEvals, suite.Dim, suite.N, suite.MyEpps, suite.FESmultipliers, i * multi, i);
                     sw.Stop();
                     records.AddRange(result.Records);
                     if (result.Records.Count < 14)
@@ -271,9 +271,9 @@ namespace AdaptiveDeNet.Bechmark
                     timeElapsed.Add(sw.ElapsedMilliseconds);
                     suite.QueueRenew();
                 }
-                Console.WriteLine($"func {numOfThreads} completed");
+                Console.WriteLine($"func {i} completed");
                 AdaptiveDeNet.CSV.CSVwriter writer = new AdaptiveDeNet.CSV.CSVwriter();
-                writer.WriteCEC14Results("vysledky/" + $"paraCEC14 func {numOfThreads} threadCount {i}", records, timeElapsed);
+                writer.WriteCEC14Results("vysledky/" + $"paraCEC14 func {i} threadCount {numOfThreads}", records, timeElapsed);
                 records.Clear();
                 timeElapsed.Clear();
             }
