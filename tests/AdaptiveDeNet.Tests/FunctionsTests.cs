@@ -26,6 +26,8 @@ namespace AdaptiveDeNet.Tests
                 Assert.Equal(0, f.Feval(o), 12);
                 Assert.True(f.Feval(away) > 0);
             }
+            // One unit from the optimum in every coordinate.
+            Assert.Equal(20 - 20 * System.Math.Exp(-0.2), new Ackley(o, o).Feval(away), 12);
 
             Dejong2 dejong2 = new Dejong2();
             double[] ones = new double[10];

@@ -36,7 +36,7 @@ namespace AdaptiveDeNet.Functions
             }
 
             // Ackley form -20*exp(-0.2 term) - exp(mean cos) + 20 + e; it gives 0 when x equals o.
-            retVal = (-20 * Math.Exp((-0.02) * (Math.Sqrt(first/e)))) - (Math.Exp(second / e)) + 20 + Math.Exp(1);
+            retVal = (-20 * Math.Exp((-0.2) * (Math.Sqrt(first/e)))) - (Math.Exp(second / e)) + 20 + Math.Exp(1);
 
             return retVal;
         }
