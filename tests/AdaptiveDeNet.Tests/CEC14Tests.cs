@@ -77,10 +77,11 @@ namespace AdaptiveDeNet.Tests
                 (s, opt) => opt.de_rand_1_bin(0.5, 0.5, s.LowerBound, s.UpperBound, s.MaxEvals, s.Dim, s.N, s.MyEpps, s.FESmultipliers, 100),
                 (s, opt) => opt.de_b6e6rl(s.LowerBound, s.UpperBound, s.MaxEvals, s.Dim, s.N, s.MyEpps, 2, 1d / 60, s.FESmultipliers, 100),
             };
+            // With 5000, the first checkpoint (50) is no generation's count.
             foreach (var run in runs)
             {
-                CEC14Suite suite = new CEC14Suite(1) { MaxEvals = 10000 };
-                AssertFalling(run(suite, new Optimizer(suite.Function)), 10000);
+                CEC14Suite suite = new CEC14Suite(1) { MaxEvals = 5000 };
+                AssertFalling(run(suite, new Optimizer(suite.Function)), 5000);
             }
         }
     }

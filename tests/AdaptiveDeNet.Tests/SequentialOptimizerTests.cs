@@ -4,7 +4,9 @@ using AdaptiveDeNet.DifferentialEvolution.Common;
 using AdaptiveDeNet.Functions;
 using AdaptiveDeNet.RAND;
 using System;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace AdaptiveDeNet.Tests
@@ -69,12 +71,16 @@ namespace AdaptiveDeNet.Tests
             Assert.Equal(0, f.Outside);
         }
 
+        /// <summary>
+        /// With p = 0.01, N × p rounds to 0, and the p-best guide is the best member alone.
+        /// </summary>
         [Fact]
         public void JadeSolvesTheShiftedSphere()
         {
             AssertSolves(-5.12, 5.12,
                 f => new Optimizer(f).JADE(Bound(-5.12), Bound(5.12), Budget, Dim, N, 1e-10, 0.1, 0.1),
-                f => new Optimizer().JADE(f.Feval, Bound(-5.12), Bound(5.12), Budget, Dim, N, 1e-10, 0.1, 0.1));
+                f => new Optimizer().JADE(f.Feval, Bound(-5.12), Bound(5.12), Budget, Dim, N, 1e-10, 0.1, 0.1),
+                f => new Optimizer(f).JADE(Bound(-5.12), Bound(5.12), Budget, Dim, N, 1e-10, 0.1, 0.01));
         }
 
         [Fact]
@@ -99,6 +105,28 @@ namespace AdaptiveDeNet.Tests
             AssertSolves(1, 3,
                 f => new Optimizer(f).de_b6e6rl(Bound(1), Bound(3), Budget, Dim, N, 1e-10, 2, 1d / 60),
                 f => new Optimizer().de_b6e6rl(f.Feval, Bound(1), Bound(3), Budget, Dim, N, 1e-10, 2, 1d / 60));
+        }
+
+        [Fact]
+        public async Task FirstPopulationFillsMoreThan255Dimensions()
+        {
+            double[] lower = new double[300], upper = new double[300];
+            Array.Fill(upper, 1);
+            Func<double[], double> sum = x => x.Sum();
+            Func<Optimizer, Result>[] runs =
+            {
+                opt => opt.JADE(sum, lower, upper, 5, 300, 5, 0, 0.1, 0.1),
+                opt => opt.jDE(sum, lower, upper, 5, 300, 5, 0, 0.1, 0.1),
+                opt => opt.de_rand_1_bin(sum, 0.5, 0.9, lower, upper, 5, 300, 5, 0),
+                opt => opt.de_b6e6rl(sum, lower, upper, 5, 300, 5, 0, 2, 1d / 60),
+            };
+            foreach (var run in runs)
+            {
+                Task<Result> task = Task.Run(() => run(new Optimizer()));
+                Assert.Same(task, await Task.WhenAny(task, Task.Delay(10000)));
+                Result result = await task;
+                Assert.Equal(result.Fmin, sum(result.Point));
+            }
         }
 
         [Fact]

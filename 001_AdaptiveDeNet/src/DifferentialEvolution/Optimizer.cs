@@ -51,9 +51,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member member = new Member(dim);
-                // The loop counter is a byte, so dim must stay below 256. Otherwise the counter
-                // wraps around before it reaches dim.
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     // This draws a uniform sample in each coordinate's range. For example, with
                     // bounds -100..100 a draw of 0.25 gives -50.
@@ -193,7 +191,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member member = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     member.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -302,7 +300,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member member = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     member.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -384,11 +382,10 @@ namespace AdaptiveDeNet.DifferentialEvolution
                 muF = (1 - c) * muF + c * meanA(SF, nEval);
                 muCR = (1 - c) * muCR + c * meanL(SCR);
 
-                // A checkpoint fires only when nEval exactly equals the fraction times maxEvals.
-                // Since nEval grows by N per generation from N, the product must be a multiple of
-                // N. For example, with N = 50, maxEvals 10000 and fraction 0.1, it fires at 1000,
-                // after 19 generations. Peek needs the queue to be non-empty here.
-                if (nEval == (FESMultipliers.Peek() * maxEvals))
+                // A checkpoint fires in the first generation where nEval reaches the fraction
+                // times maxEvals, and several may fire in one generation. For example, with N = 50,
+                // maxEvals 10000 and fraction 0.1, it fires at 1000, after 19 generations.
+                while (FESMultipliers.Count > 0 && nEval >= (FESMultipliers.Peek() * maxEvals))
                 {
                     result.Records.Add(FOPT - fX);
                     FESMultipliers.Dequeue();
@@ -439,30 +436,32 @@ namespace AdaptiveDeNet.DifferentialEvolution
         }
 
         /// <summary>
-        /// This returns the index of a member chosen at random from the NP best by fitness. For
-        /// example, with N = 100 and p = 0.05, NP is 5. Each pass finds the smallest value strictly
-        /// above the previous pick, so members whose value ties with an earlier pick are skipped.
+        /// This returns the index of a member chosen at random from the NP best by fitness, at
+        /// least one. For example, with N = 100 and p = 0.05, NP is 5. Each pass finds the member
+        /// that follows the previous pick by value, and among equal values by index.
         /// </summary>
         private int GetBestPMemberIndex(Member[] mainPop, double p)
         {
-            int NP = (int)Math.Round(mainPop.Length * p);
+            int NP = Math.Max(1, (int)Math.Round(mainPop.Length * p));
             int[] pMemberIndexArray = new int[NP];
             double minFEval = double.MinValue;
+            int minIndex = -1;
 
             for (int i = 0; i < NP; i++)
             {
                 double fevalBuff = double.MaxValue;
                 for (int j = 0; j < mainPop.Length; j++)
                 {
-                    // The strict comparison against minFEval is what moves each pass to the next
-                    // larger value.
-                    if (fevalBuff > mainPop[j].FEval && mainPop[j].FEval > minFEval)
+                    // The comparison against minFEval and minIndex is what moves each pass to the
+                    // next member, so a value shared by several members is picked once for each.
+                    if (fevalBuff > mainPop[j].FEval && (mainPop[j].FEval > minFEval || (mainPop[j].FEval == minFEval && j > minIndex)))
                     {
                         pMemberIndexArray[i] = j;
                         fevalBuff = mainPop[j].FEval;
                     }
                 }
                 minFEval = fevalBuff;
+                minIndex = pMemberIndexArray[i];
             }
             // NP depends on how mainPop.Length*p rounds, and it bounds the random pick.
             return pMemberIndexArray[nRand.Next(NP)];
@@ -534,7 +533,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 jDeMember mainPopMem = new jDeMember(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.VectorJ[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -642,7 +641,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 jDeMember mainPopMem = new jDeMember(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.VectorJ[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -739,7 +738,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 jDeMember mainPopMem = new jDeMember(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.VectorJ[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -810,9 +809,9 @@ namespace AdaptiveDeNet.DifferentialEvolution
                 }
                 FWORST = Common.Common.FindMax(MainPop);
 
-                // The checkpoint fires on exact equality with fraction times maxEvals, which is
-                // reachable only at multiples of N, as in the JADE benchmark form.
-                if (nEval == (FESMultipliers.Peek() * maxEvals))
+                // The checkpoint fires once nEval reaches fraction times maxEvals, as in the JADE
+                // benchmark form.
+                while (FESMultipliers.Count > 0 && nEval >= (FESMultipliers.Peek() * maxEvals))
                 {
                     result.Records.Add(FOPT - fX);
                     FESMultipliers.Dequeue();
@@ -847,7 +846,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -929,7 +928,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -1010,7 +1009,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -1066,7 +1065,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
 
                 // Here the checkpoint is tested before FWORST is updated. This makes no
                 // difference, because FWORST is not read in this loop.
-                if (nEval == (FESMultipliers.Peek() * maxEvals))
+                while (FESMultipliers.Count > 0 && nEval >= (FESMultipliers.Peek() * maxEvals))
                 {
                     result.Records.Add(FOPT - fX);
                     FESMultipliers.Dequeue();
@@ -1102,7 +1101,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -1174,7 +1173,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -1223,7 +1222,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
 
         /// <summary>
         /// This is the benchmark form of the strategy-pool variant. It runs the full budget and
-        /// records the error against fX at exact multiple-of-N checkpoints. myEpps is not used.
+        /// records the error against fX at each checkpoint it reaches. myEpps is not used.
         /// </summary>
         public CEC14Result de_b6e6rl(double[] lowerBound, double[] upperBound, int maxEvals, int dim, int N, double myEpps, double n0, double delta, Queue<double> FESMultipliers, double fX)
         {
@@ -1243,7 +1242,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             for (int n = 0; n < N; n++)
             {
                 Member mainPopMem = new Member(dim);
-                for (byte j = 0; j < dim; j++)
+                for (int j = 0; j < dim; j++)
                 {
                     mainPopMem.Vector[j] = (nRand.NextDouble() * xBD[j]) + lowerBound[j];
                 }
@@ -1285,9 +1284,9 @@ namespace AdaptiveDeNet.DifferentialEvolution
                     }
                 }
 
-                // The checkpoint uses exact equality with fraction times maxEvals and needs a
-                // non-empty queue, as in the other benchmark forms.
-                if (nEval == (FESMultipliers.Peek() * maxEvals))
+                // The checkpoint fires once nEval reaches fraction times maxEvals, as in the other
+                // benchmark forms.
+                while (FESMultipliers.Count > 0 && nEval >= (FESMultipliers.Peek() * maxEvals))
                 {
                     result.Records.Add(FOPT - fX);
                     FESMultipliers.Dequeue();
