@@ -59,11 +59,15 @@ namespace AdaptiveDeNet.Tests
                 (s, opt) => opt.de_rand_1_bin(0.5, 0.5, s.LowerBound, s.UpperBound, s.MaxEvals, s.Dim, s.N, s.MyEpps, s.FESmultipliers, 100, 1),
                 (s, opt) => opt.b6e6rl(s.LowerBound, s.UpperBound, s.MaxEvals, s.Dim, s.N, s.MyEpps, 2, 1d / 60, s.FESmultipliers, 100, 1),
             };
-            foreach (var run in runs)
+            // With 5000, the first checkpoint (50) is no generation's count.
+            foreach (int threads in new[] { Environment.ProcessorCount, 1 })
             {
-                CEC14Suite suite = new CEC14Suite(1) { MaxEvals = 10000 };
-                CEC14Result result = run(suite, new MultiThreadedOptimizer(suite.Function));
-                CEC14Tests.AssertFalling(result, 10000);
+                foreach (var run in runs)
+                {
+                    CEC14Suite suite = new CEC14Suite(1) { MaxEvals = 5000 };
+                    CEC14Result result = run(suite, new MultiThreadedOptimizer(suite.Function) { ThreadCount = threads });
+                    CEC14Tests.AssertFalling(result, 5000);
+                }
             }
         }
     }

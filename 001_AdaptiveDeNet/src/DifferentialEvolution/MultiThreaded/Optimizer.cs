@@ -19,8 +19,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         private const double H = 12;
         public Function fEval;
         /// <summary>
-        /// This defaults to one worker per logical processor. The runs that use two-entry affinity
-        /// tables need at least two.
+        /// This defaults to one worker per logical processor.
         /// </summary>
         public int threadCount = Environment.ProcessorCount;
         private ManualResetEvent mre = new ManualResetEvent(false);
@@ -200,9 +199,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            long[] affinity = new long[threadCount];
-            // Worker 0 is pinned to core 0 and worker 1 to core 2. Index 1 is written, so
-            // threadCount must be at least 2. Any further workers get a mask of 0.
+            long[] affinity = new long[Math.Max(threadCount, 2)];
+            // Worker 0 is pinned to core 0 and worker 1 to core 2. Any further workers get a mask
+            // of 0 and are left unpinned.
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -223,7 +222,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows())
+                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         // The pool thread is found by its native id in the process thread list.
@@ -394,9 +393,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                         Array.Copy(mainPopHolder, popPointer, A, populationPointers[slot], dim);
                                     }
                                 }
-                                // Only successful trials write their Cr and F. A slot keeps the
-                                // value from its member's last success until it is overwritten,
-                                // and stays 0 until the first success.
+                                // Only successful trials write their Cr and F. The coordinator
+                                // clears the slots after every generation.
                                 Scr[SArchivePointers[n]] = popCr;
                                 Sf[SArchivePointers[n]] = popF;
                             }
@@ -451,6 +449,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 // written in this generation is visible here.
                 meanSl = meanL(Sf, SArchivePointers, N);
                 meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                Array.Clear(Scr);
+                Array.Clear(Sf);
                 // c is the learning rate of the running means. With c = 0.1, uCr = 0.5 and meanA =
                 // 0.7, the new uCr is 0.9 × 0.5 + 0.1 × 0.7 = 0.52.
                 uCr = (1 - c) * uCr + (c * meanA);
@@ -460,11 +460,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 // generation. Every value it reaches is therefore a multiple of N.
                 popEvals += N;
 
-                // The checkpoint is recorded only when popEvals equals multiplier × maxEvals
-                // exactly. With maxEvals = 300000, N = 100 and a multiplier of 0.01, that is 3000,
-                // reached after 29 generations. Peek throws on an empty queue, so the queue must
-                // still hold a multiplier on every pass of this loop.
-                if (popEvals == FESMultipliers.Peek() * maxEvals)
+                // A checkpoint is recorded once popEvals reaches multiplier × maxEvals. With
+                // maxEvals = 300000, N = 100 and a multiplier of 0.01, that is 3000, reached after
+                // 29 generations. Several may be recorded in one generation.
+                while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
                     // The recorded value is the error of the best member against the known optimum
                     // fX.
@@ -747,6 +746,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 double meanA = 0;
                 meanSl = meanL(Sf, SArchivePointers, N);
                 meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                Array.Clear(Scr);
+                Array.Clear(Sf);
                 uCr = (1 - c) * uCr + (c * meanA);
                 uF = (1 - c) * uF + (c * meanSl);
 
@@ -1031,6 +1032,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 double meanA = 0;
                 meanSl = meanL(Sf, SArchivePointers, N);
                 meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                Array.Clear(Scr);
+                Array.Clear(Sf);
                 uCr = (1 - c) * uCr + (c * meanA);
                 uF = (1 - c) * uF + (c * meanSl);
 
@@ -1101,30 +1104,31 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         }
 
         /// <summary>
-        /// This takes the Pcount lowest fitness values by repeated selection. Each pass finds the
-        /// smallest value strictly above the previous one. Math.Round rounds halves to even, so N =
-        /// 50 and p = 0.05 give 2.5 → 2.
+        /// This takes the Pcount lowest fitness values, at least one, by repeated selection. Each
+        /// pass finds the member that follows the previous one by value, and among equal values by
+        /// index. Math.Round rounds halves to even, so N = 50 and p = 0.05 give 2.5 → 2.
         /// </summary>
         private int GetBestPMemberIndex(double[] mainPopHolder, int[] fitnessPointers, double p, int N, RngStream localStream)
         {
-            int Pcount = (int)Math.Round(N * p);
+            int Pcount = Math.Max(1, (int)Math.Round(N * p));
             int[] sortedArray = new int[Pcount];
             double prevMax = double.MinValue;
+            int prevIndex = -1;
             for (int i = 0; i < Pcount; i++)
             {
                 double currMin = double.MaxValue;
                 for (int j = 0; j < N; j++)
                 {
-                    // The strict "greater than prevMax" test counts equal fitness values only
-                    // once. If fewer distinct values exist than Pcount, the slots that remain keep
-                    // index 0.
-                    if (currMin > mainPopHolder[fitnessPointers[j]] && mainPopHolder[fitnessPointers[j]] > prevMax)
+                    // Equal fitness values are taken in index order, so each member sharing a
+                    // value gets its own slot.
+                    if (currMin > mainPopHolder[fitnessPointers[j]] && (mainPopHolder[fitnessPointers[j]] > prevMax || (mainPopHolder[fitnessPointers[j]] == prevMax && j > prevIndex)))
                     {
                         sortedArray[i] = j;
                         currMin = mainPopHolder[fitnessPointers[j]];
                     }
                 }
                 prevMax = currMin;
+                prevIndex = sortedArray[i];
             }
             // Each call sorts afresh from the shared mainPopHolder. This costs O(Pcount × N) per
             // trial.
@@ -1232,7 +1236,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             this.ResetStrategySelectionProb();
             this.ResetStrategySuccesses();
 
-            long[] affinity = new long[threadCount];
+            long[] affinity = new long[Math.Max(threadCount, 2)];
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -1250,7 +1254,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows())
+                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
@@ -1397,7 +1401,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                         // A run that reaches the last index wraps to component 0
                                         // and may continue up to jrand. Positions it does not
                                         // reach are copied from the parent.
-                                        do
+                                        while ((localStream.NextDouble() <= cr) && (j < jrand))
                                         {
                                             x[j] = mainPopHolder[populationPointers[popMem2] + j] + f * (mainPopHolder[populationPointers[popMem3] + j] - mainPopHolder[populationPointers[popMem4] + j]);
                                             if ((x[j] < lowerBound[j]) || (x[j] > upperBound[j]))
@@ -1405,7 +1409,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                                 x[j] = Common.Common.Zrdcad(x[j], lowerBound[j], upperBound[j]);
                                             }
                                             j++;
-                                        } while ((localStream.NextDouble() <= cr) && (j < jrand));
+                                        }
                                         if (j < jrand)
                                         {
                                             for (int i = j; i < jrand; i++)
@@ -1478,7 +1482,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 // workers are parked. A worker therefore reads one fixed set of probabilities for
                 // a whole pass.
                 EvalStrategyPool(stratPtrs);
-                if (popEvals == FESMultipliers.Peek() * maxEvals)
+                while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
                     cec14res.Records.Add((fMin - fX));
                     FESMultipliers.Dequeue();
@@ -1719,7 +1723,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                     if (j == dim)
                                     {
                                         j = 0;
-                                        do
+                                        while ((localStream.NextDouble() <= cr) && (j < jrand))
                                         {
                                             x[j] = mainPopHolder[populationPointers[popMem2] + j] + f * (mainPopHolder[populationPointers[popMem3] + j] - mainPopHolder[populationPointers[popMem4] + j]);
                                             if ((x[j] < lowerBound[j]) || (x[j] > upperBound[j]))
@@ -1727,7 +1731,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                                 x[j] = Common.Common.Zrdcad(x[j], lowerBound[j], upperBound[j]);
                                             }
                                             j++;
-                                        } while ((localStream.NextDouble() <= cr) && (j < jrand));
+                                        }
                                         if (j < jrand)
                                         {
                                             for (int i = j; i < jrand; i++)
@@ -2032,7 +2036,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                     if (j == dim)
                                     {
                                         j = 0;
-                                        do
+                                        while ((localStream.NextDouble() <= cr) && (j < jrand))
                                         {
                                             x[j] = mainPopHolder[populationPointers[popMem2] + j] + f * (mainPopHolder[populationPointers[popMem3] + j] - mainPopHolder[populationPointers[popMem4] + j]);
                                             if ((x[j] < lowerBound[j]) || (x[j] > upperBound[j]))
@@ -2040,7 +2044,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                                 x[j] = Common.Common.Zrdcad(x[j], lowerBound[j], upperBound[j]);
                                             }
                                             j++;
-                                        } while ((localStream.NextDouble() <= cr) && (j < jrand));
+                                        }
                                         if (j < jrand)
                                         {
                                             for (int i = j; i < jrand; i++)
@@ -2726,7 +2730,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            // There are four single-core masks, so this overload supports at most four workers.
+            // There are four single-core masks, so this overload pins at most four workers and
+            // leaves the rest unpinned.
             long[] affinity = new long[4];
             affinity[0] = 0b0001;
             affinity[1] = 0b0010;
@@ -2743,7 +2748,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int popLimit = N - 1;
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
-                    if (OperatingSystem.IsWindows())
+                    if (OperatingSystem.IsWindows() && iThread < affinity.Length)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
@@ -2848,7 +2853,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 FindMax(mainPopHolder, fitnessPointers);
                 fMin = FindMin(mainPopHolder, fitnessPointers);
                 popEvals += N;
-                if (popEvals == FESMultipliers.Peek() * maxEvals)
+                while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
                     cec14res.Records.Add((fMin - fX));
                     FESMultipliers.Dequeue();
@@ -2959,7 +2964,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            long[] affinity = new long[threadCount];
+            long[] affinity = new long[Math.Max(threadCount, 2)];
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -2975,7 +2980,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows())
+                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
@@ -3107,7 +3112,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 FindMax(mainPopHolder, fitnessPointers);
                 fMin = FindMin(mainPopHolder, fitnessPointers);
                 popEvals += N;
-                if (popEvals == FESMultipliers.Peek() * maxEvals)
+                while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
                     cec14res.Records.Add((fMin - fX));
                     FESMultipliers.Dequeue();

@@ -82,7 +82,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
             {
 
                 j = 0;
-                do
+                while (nRand.NextDouble() <= Cr && j < d)
                 {
 
                     double val = mainPop[rIndices[0]].Vector[j] + F * (mainPop[rIndices[1]].Vector[j] - mainPop[rIndices[2]].Vector[j]);
@@ -94,7 +94,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
 
                     mutant.Vector[j] = val;
                     j = j + 1;
-                } while (nRand.NextDouble() <= Cr && j < d);
+                }
 
                 // Positions the wrap did not reach are taken from the target.
                 if (j < d)
@@ -192,7 +192,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
             {
 
                 j = 0;
-                do
+                while (rngStream.randU01() <= Cr && j < d)
                 {
 
                     double val = mainPop[r1].Vector[j] + F * (mainPop[r2].Vector[j] - mainPop[r3].Vector[j]);
@@ -204,7 +204,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
 
                     mutant.Vector[j] = val;
                     j = j + 1;
-                } while (rngStream.randU01() <= Cr && j < d);
+                }
 
                 if (j < d)
                 {
