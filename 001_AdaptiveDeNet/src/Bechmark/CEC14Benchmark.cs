@@ -103,7 +103,7 @@ namespace AdaptiveDeNet.Bechmark
                 }
                 Console.WriteLine($"func {funcNum} completed");
                 CSVwriter writer = new CSVwriter();
-                writer.WriteCEC14Results("JADEseq/" + $"paraCEC14 func {funcNum}", records, timeElapsed);
+                writer.WriteCEC14Results("JADEseq/" + $"seqCEC14 func {funcNum}", records, timeElapsed);
                 records.Clear();
                 timeElapsed.Clear();
             }
