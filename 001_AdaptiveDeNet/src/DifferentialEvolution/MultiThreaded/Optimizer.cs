@@ -199,9 +199,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            long[] affinity = new long[Math.Max(threadCount, 2)];
-            // Worker 0 is pinned to core 0 and worker 1 to core 2. Any further workers get a mask
-            // of 0 and are left unpinned.
+            long[] affinity = new long[2];
+            // Worker 0 is pinned to core 0 and worker 1 to core 2. Any further workers are left
+            // unpinned.
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -222,7 +222,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
+                    if (OperatingSystem.IsWindows() && iThread < affinity.Length)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         // The pool thread is found by its native id in the process thread list.
@@ -1119,12 +1119,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 double currMin = double.MaxValue;
                 for (int j = 0; j < N; j++)
                 {
+                    double fitness = mainPopHolder[fitnessPointers[j]];
                     // Equal fitness values are taken in index order, so each member sharing a
                     // value gets its own slot.
-                    if (currMin > mainPopHolder[fitnessPointers[j]] && (mainPopHolder[fitnessPointers[j]] > prevMax || (mainPopHolder[fitnessPointers[j]] == prevMax && j > prevIndex)))
+                    if (currMin > fitness && (fitness > prevMax || (fitness == prevMax && j > prevIndex)))
                     {
                         sortedArray[i] = j;
-                        currMin = mainPopHolder[fitnessPointers[j]];
+                        currMin = fitness;
                     }
                 }
                 prevMax = currMin;
@@ -1236,7 +1237,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             this.ResetStrategySelectionProb();
             this.ResetStrategySuccesses();
 
-            long[] affinity = new long[Math.Max(threadCount, 2)];
+            long[] affinity = new long[2];
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -1254,7 +1255,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
+                    if (OperatingSystem.IsWindows() && iThread < affinity.Length)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
@@ -2964,7 +2965,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            long[] affinity = new long[Math.Max(threadCount, 2)];
+            long[] affinity = new long[2];
             affinity[0] = 0b0001;
             affinity[1] = 0b0100;
 
@@ -2980,7 +2981,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     int dimLimit = dim - 1;
                     RngStream localStream = new RngStream();
 
-                    if (OperatingSystem.IsWindows() && affinity[iThread] != 0)
+                    if (OperatingSystem.IsWindows() && iThread < affinity.Length)
                     {
                         uint unmanagedId = GetCurrentThreadId();
                         ProcessThread thread = Process.GetCurrentProcess().Threads.Cast<ProcessThread>().Where(entry => entry.Id == unmanagedId).First();
