@@ -272,7 +272,7 @@ namespace AdaptiveDeNet.Bechmark
                     suite.QueueRenew();
                 }
                 Console.WriteLine($"func {i} completed");
-                AdaptiveDeNet.CSV.CSVwriter writer = new AdaptiveDeNet.CSV.CSVwriter();
+                CSVwriter writer = new CSVwriter();
                 writer.WriteCEC14Results("vysledky/" + $"paraCEC14 func {i} threadCount {numOfThreads}", records, timeElapsed);
                 records.Clear();
                 timeElapsed.Clear();

@@ -19,7 +19,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             Vector = new double[dim];
             // FEval starts as NaN so an unevaluated member is distinguishable; any comparison with
             // NaN is false, so it never wins a best-of search.
-            FEval = System.Double.NaN;
+            FEval = double.NaN;
         }
 
         public Member()

@@ -520,7 +520,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             jDeMember[] MainPop = new jDeMember[N];
             jDeMember[] TrialPop = new jDeMember[N];
             jDeMember TestMember;
@@ -628,7 +628,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             jDeMember[] MainPop = new jDeMember[N];
             jDeMember[] TrialPop = new jDeMember[N];
             jDeMember TestMember;
@@ -725,7 +725,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             var result = new CEC14Result();
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             jDeMember[] MainPop = new jDeMember[N];
             jDeMember[] TrialPop = new jDeMember[N];
             jDeMember TestMember;
@@ -833,7 +833,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;
@@ -915,7 +915,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;
@@ -996,7 +996,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             var result = new CEC14Result();
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;
@@ -1088,7 +1088,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;
@@ -1160,7 +1160,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;
@@ -1229,7 +1229,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             var result = new CEC14Result();
             nRand = new RAND.Rand();
             double FOPT = double.MaxValue;
-            double FWORST = double.MinValue; ;
+            double FWORST = double.MinValue;
             Member[] MainPop = new Member[N];
             Member[] TrialPop = new Member[N];
             Member TestMember;

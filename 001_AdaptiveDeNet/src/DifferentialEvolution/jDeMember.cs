@@ -17,7 +17,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
         {
             // VectorJ, not the inherited Vector, holds the coordinates of this member.
             this.vector = new double[dim];
-            this.fEval = System.Double.NaN;
+            this.fEval = double.NaN;
         }
 
         public double F

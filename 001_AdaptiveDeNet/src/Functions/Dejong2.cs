@@ -22,8 +22,7 @@ namespace AdaptiveDeNet.Functions
 
         public Function GetInstance()
         {
-            Function retVal = new Dejong2();
-            return retVal;
+            return new Dejong2();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace AdaptiveDeNet.RAND
                 if (firstStream)
                 {
                     MersenneTwister mt = new MersenneTwister((ulong)DateTime.Now.Ticks);
-                    for (int i = 0; i < (int)lagTable.Length; i++)
+                    for (int i = 0; i < lagTable.Length; i++)
                     {
                         lagTable[i] = mt.genrand_N(Int32.MaxValue / 2);
                     }
@@ -65,7 +65,7 @@ namespace AdaptiveDeNet.RAND
         public void initTable()
         {
             MersenneTwister mt = new MersenneTwister((ulong)DateTime.Now.Ticks);
-            for (int i = 0; i < (int)lagTable.Length; i++)
+            for (int i = 0; i < lagTable.Length; i++)
             {
                 lagTable[i] = mt.genrand_N(Int32.MaxValue / 2);
             }
@@ -194,14 +194,14 @@ namespace AdaptiveDeNet.RAND
                     helper += (identMatrix[i, j] * lagTable[j]);
                     // Reducing after each term keeps the running sum within a long, since both
                     // factors are below 2^31.
-                    helper = helper % (MODULUS);
+                    helper = helper % MODULUS;
                     temp[i, 0] = helper;
                 }
 
             }
             for (int i = 0; i < n; i++)
             {
-                lagTable[i] = (long)temp[i, 0];
+                lagTable[i] = temp[i, 0];
             }
 
         }
@@ -214,7 +214,7 @@ namespace AdaptiveDeNet.RAND
             {
                 for (int j = 0; j < n; j++)
                 {
-                    retVal[i, j] = ((long)A[i, j] % MODULUS);
+                    retVal[i, j] = A[i, j] % MODULUS;
                 }
             }
             return retVal;
@@ -232,8 +232,8 @@ namespace AdaptiveDeNet.RAND
                     {
                         // Entries below 2^31 give products below 2^62; the reduction after each
                         // addition keeps the sum from overflowing.
-                        retVal[i, j] += (((A[i, k] * B[k, j])));
-                        retVal[i, j] = (retVal[i, j] % MODULUS);
+                        retVal[i, j] += A[i, k] * B[k, j];
+                        retVal[i, j] = retVal[i, j] % MODULUS;
                     }
                 }
             }
@@ -245,7 +245,7 @@ namespace AdaptiveDeNet.RAND
         public double nextDouble()
         {
             // Additive lagged Fibonacci step with lags 24 and 55, modulo 2^31.
-            long next = (lagTable[(_j - 1)] + lagTable[(_k - 1)]) % (long)MODULUS;
+            long next = (lagTable[(_j - 1)] + lagTable[(_k - 1)]) % MODULUS;
 
             lagTable[(_k - 1)] = next;
             // Both lags count down and wrap to 55. Because of the else, _k is not wrapped in a
@@ -260,12 +260,12 @@ namespace AdaptiveDeNet.RAND
                 _k = 55;
             }
 
-            return (double)(next) * IntToDoubleMultiplier;
+            return next * IntToDoubleMultiplier;
         }
 
         public int nextInt(int iN)
         {
-            long next = (lagTable[(_j - 1)] + lagTable[(_k - 1)]) % (long)MODULUS;
+            long next = (lagTable[(_j - 1)] + lagTable[(_k - 1)]) % MODULUS;
 
             lagTable[(_k - 1)] = next;
             _j--; _k--;
@@ -279,7 +279,7 @@ namespace AdaptiveDeNet.RAND
             }
 
             // Scales next/2^31 by iN, giving an int in [0, iN).
-            return (int)((double)(next) * ((double)(iN / 2147483648.0)));
+            return (int)(next * (iN / (double)MODULUS));
         }
 
         public void printA()
@@ -312,13 +312,12 @@ namespace AdaptiveDeNet.RAND
 
         public bool TablesAreEqual(long[] input)
         {
-            bool retVal = true;
             for (int i = 0; i < lagTable.Length; i++)
             {
                 if (input[i] != lagTable[i])
                     return false;
             }
-            return retVal;
+            return true;
          }
         CountdownEvent countdown = new CountdownEvent(2);
         public void Test()

@@ -7,8 +7,8 @@ namespace AdaptiveDeNet.RAND
     {
         const long a = 1664525;
         const long c = 1013904223;
-        const long m = ((long)1 << 32) - 1;
-        const long m1 = (long)1 << 32;
+        const long m = (1L << 32) - 1;
+        const long m1 = 1L << 32;
         const long b = a - 1;
 
         long _prevState;
@@ -37,7 +37,7 @@ namespace AdaptiveDeNet.RAND
             long nextState = (a * _prevState + c) % m1;
             _prevState = nextState;
             // Dividing by 2^32 maps the state into [0,1); for example state 2^31 gives 0.5.
-            return (double) nextState  / (double)(1L<<32);
+            return (double)nextState / m1;
         }
 
         

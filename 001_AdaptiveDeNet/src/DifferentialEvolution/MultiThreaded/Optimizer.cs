@@ -111,7 +111,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             // One tick-based value seeds all six parts of the package seed. Each RngStream created
             // after this, including one per worker, draws its own stream from that seed, so the
             // threads do not share a generator.
@@ -208,7 +207,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     #region Node Parameters
                     // The handle is created here, before countdown.Signal. The coordinator does
@@ -443,12 +442,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 fMin = FindMin(mainPopHolder, fitnessPointers);
 
                 //update u_Cr and u_F
-                double meanSl = 0;
-                double meanA = 0;
                 // These means are read while the workers are parked, so every Scr and Sf slot
                 // written in this generation is visible here.
-                meanSl = meanL(Sf, SArchivePointers, N);
-                meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                double meanSl = meanL(Sf, SArchivePointers, N);
+                double meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
                 Array.Clear(Scr);
                 Array.Clear(Sf);
                 // c is the learning rate of the running means. With c = 0.1, uCr = 0.5 and meanA =
@@ -467,7 +464,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     // The recorded value is the error of the best member against the known optimum
                     // fX.
-                    cec14res.Records.Add((fMin - fX));
+                    cec14res.Records.Add(fMin - fX);
                     FESMultipliers.Dequeue();
                 }
             }
@@ -506,7 +503,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -578,7 +574,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     #region Node Parameters
                     lockers[iThread] = new ManualResetEventSlim(false);
@@ -742,10 +738,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 fMin = FindMin(mainPopHolder, fitnessPointers);
 
                 //update u_Cr and u_F
-                double meanSl = 0;
-                double meanA = 0;
-                meanSl = meanL(Sf, SArchivePointers, N);
-                meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                double meanSl = meanL(Sf, SArchivePointers, N);
+                double meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
                 Array.Clear(Scr);
                 Array.Clear(Sf);
                 uCr = (1 - c) * uCr + (c * meanA);
@@ -792,7 +786,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -864,7 +857,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     #region Node Parameters
                     lockers[iThread] = new ManualResetEventSlim(false);
@@ -1028,10 +1021,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 fMin = FindMin(mainPopHolder, fitnessPointers);
 
                 //update u_Cr and u_F
-                double meanSl = 0;
-                double meanA = 0;
-                meanSl = meanL(Sf, SArchivePointers, N);
-                meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
+                double meanSl = meanL(Sf, SArchivePointers, N);
+                double meanA = this.meanA(Scr, popEvals, SArchivePointers, N);
                 Array.Clear(Scr);
                 Array.Clear(Sf);
                 uCr = (1 - c) * uCr + (c * meanA);
@@ -1159,7 +1150,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -1216,8 +1206,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             // There are 12 strategies: indices 0–5 pair F in {0.5, 0.8} with binomial Cr in {0,
             // 0.5, 1}, and indices 6–11 pair the same F values with the three Cr values from
             // GetExpCrValues.
-            double[][] controlParameters = new double[12][];
-            controlParameters = GetControlParameters(dim);
+            double[][] controlParameters = GetControlParameters(dim);
             // Each success counter sits 16 longs apart after a 16-long lead-in. Interlocked
             // increments from different threads therefore land in separate 128-byte blocks.
             // stratPtrs maps a strategy index to its slot.
@@ -1244,7 +1233,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
@@ -1485,7 +1474,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 EvalStrategyPool(stratPtrs);
                 while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
-                    cec14res.Records.Add((fMin - fX));
+                    cec14res.Records.Add(fMin - fX);
                     FESMultipliers.Dequeue();
                 }
             }
@@ -1522,7 +1511,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -1578,8 +1566,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             fMax = FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            double[][] controlParameters = new double[12][];
-            controlParameters = GetControlParameters(dim);
+            double[][] controlParameters = GetControlParameters(dim);
             int strategySuccesPad = 16;
             int strategySuccesSpacing = 16;
             this.strategySuccesses = new long[strategySuccesPad + 12 * strategySuccesSpacing];
@@ -1596,7 +1583,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
@@ -1837,7 +1824,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -1891,8 +1877,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             fMax = FindMax(mainPopHolder, fitnessPointers);
             fMin = FindMin(mainPopHolder, fitnessPointers);
 
-            double[][] controlParameters = new double[12][];
-            controlParameters = GetControlParameters(dim);
+            double[][] controlParameters = GetControlParameters(dim);
             int strategySuccesPad = 16;
             int strategySuccesSpacing = 16;
             this.strategySuccesses = new long[strategySuccesPad + 12 * strategySuccesSpacing];
@@ -1909,7 +1894,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int tpPadding = 16;
@@ -2235,7 +2220,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         private static double[] GetExpCrValues(int _dim)
         {
             double[] t3 = new double[3];
-            double dim = (double)_dim;
+            double dim = _dim;
             // For d = 30: v1 = (1 + 1/30) / 2 ≈ 0.5167, v2 ≈ 0.275 and v3 ≈ 0.758.
             double v1 = (1 + (1 / dim)) / 2;
             double v2 = ((1 / dim) + v1) / 2;
@@ -2249,8 +2234,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 // middle entries stay 0.
                 double[] polyCoeffs = new double[_dim + 1];
                 polyCoeffs[_dim] = 1;
-                polyCoeffs[0] = ((dim) * v4[i]) - 1;
-                polyCoeffs[1] = -dim * (v4[i]);
+                polyCoeffs[0] = (dim * v4[i]) - 1;
+                polyCoeffs[1] = -dim * v4[i];
                 // x = 1 is always a root (1 − d·v + d·v − 1 = 0). The upper end 0.999999 keeps
                 // bisection away from it. The tolerance is 1e-8 and at most 100 iterations are
                 // used.
@@ -2277,7 +2262,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -2478,7 +2462,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -2676,7 +2659,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -2741,7 +2723,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
@@ -2856,7 +2838,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 popEvals += N;
                 while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
-                    cec14res.Records.Add((fMin - fX));
+                    cec14res.Records.Add(fMin - fX);
                     FESMultipliers.Dequeue();
                 }
             }
@@ -2891,7 +2873,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -2972,7 +2953,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
@@ -3115,7 +3096,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 popEvals += N;
                 while (FESMultipliers.Count > 0 && popEvals >= FESMultipliers.Peek() * maxEvals)
                 {
-                    cec14res.Records.Add((fMin - fX));
+                    cec14res.Records.Add(fMin - fX);
                     FESMultipliers.Dequeue();
                 }
             }
@@ -3149,7 +3130,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -3222,7 +3202,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
@@ -3379,7 +3359,6 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 mreslis[i] = new ManualResetEventSlim(false);
             }
 
-            RngStream rand = new RngStream();
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
             RngStream.setPackageSeed(new long[6] { ptime, ptime, ptime, ptime, ptime, ptime });
             nRand = new Rand();
@@ -3452,7 +3431,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             for (int g = 0; g < threadCount; g++)
             {
                 int iThread = g;
-                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                ThreadPool.QueueUserWorkItem(_ =>
                 {
                     lockers[iThread] = new ManualResetEventSlim(false);
                     int nChunkStart = N * iThread / threadCount;
