@@ -26,7 +26,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         private CountdownEvent countdown = new CountdownEvent(2);
         private CountdownEvent outerCountdown = new CountdownEvent(2);
         private ManualResetEventSlim[] lockers = new ManualResetEventSlim[2];
-        private ManualResetEventSlim[] mreslis = new ManualResetEventSlim[2];
+        private ManualResetEventSlim[] doneEvents = new ManualResetEventSlim[2];
         private Rand nRand;
         private bool condition = true;
         object locker = new object();
@@ -99,16 +99,16 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             // Both adaptive means start at 0.5.
             double uCr = 0.5, uF = 0.5;
 
             CEC14Result cec14res = new CEC14Result();
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             // One tick-based value seeds all six parts of the package seed. Each RngStream created
@@ -138,7 +138,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             double[] Scr = new double[padding + N + (threadCount * spacing)];
             double[] Sf = new double[padding + N + (threadCount * spacing)];
 
-            int spinCount = 0;
+            int memberIndex = 0;
             for (int i = 0; i < threadCount; i++)
             {
                 // Chunks are split with integer arithmetic, N × i / threadCount. With N = 10 and
@@ -149,8 +149,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                     // Scr and Sf use the same per-thread shift as the population, one slot per
                     // member. With N = 4 and two threads the slots are 16, 17, 34 and 35. They
                     // must be read through this table, never by raw member index.
-                    SArchivePointers[spinCount] = padding + j + (i * spacing);
-                    spinCount++;
+                    SArchivePointers[memberIndex] = padding + j + (i * spacing);
+                    memberIndex++;
                 }
             }
 
@@ -289,15 +289,15 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             int popMem2 = localStream.Next(N);
                             // Indices from N to N + sizeA - 1 stand for archive entries. The draw
                             // therefore picks from the population and the archive together.
-                            int popMem3 = N + sizeA;
-                            int popMem4 = localStream.Next(popMem3);
+                            int PUnionAcount = N + sizeA;
+                            int popMem4 = localStream.Next(PUnionAcount);
                             while (n == popMem2)
                             {
                                 popMem2 = localStream.Next(N);
                             }
                             while (n == popMem2 || popMem2 == popMem4)
                             {
-                                popMem4 = localStream.Next(popMem3);
+                                popMem4 = localStream.Next(PUnionAcount);
                             }
                             bool archive = false;
                             // An archive pick is turned back into a slot number. The archive uses
@@ -373,13 +373,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 // raised, under the same lock.
                                 if (sizeA >= N)
                                 {
-                                    int spinner2 = localStream.Next(N);
+                                    int randomSlot = localStream.Next(N);
                                     lock (locker)
                                     {
                                         // The parent is read from mainPopHolder, which no worker
                                         // writes during the pass. Reading it here is therefore
                                         // stable.
-                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[spinner2], dim);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[randomSlot], dim);
                                     }
                                 }
                                 else if (sizeA < N)
@@ -408,8 +408,8 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                         }
                         #endregion
                         // This signals that the thread's whole chunk is now in trialsPopHolder.
-                        // The coordinator does not swap until every mreslis entry has been set.
-                        mreslis[iThread].Set();
+                        // The coordinator does not swap until every doneEvents entry has been set.
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -426,10 +426,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 }
                 // The coordinator waits on every worker and then resets each handle. A completion
                 // from this generation therefore cannot be taken for the next one.
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 // Workers read only mainPopHolder and write only trialsPopHolder. Swapping the
                 // references after every worker has finished means the whole generation was built
@@ -489,7 +489,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             double uCr = 0.5, uF = 0.5;
@@ -498,9 +498,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -527,13 +527,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             double[] Scr = new double[padding + N + (threadCount * spacing)];
             double[] Sf = new double[padding + N + (threadCount * spacing)];
 
-            int spinCount = 0;
+            int memberIndex = 0;
             for (int i = 0; i < threadCount; i++)
             {
                 for (int j = N * i / threadCount, upperLimit = N * (i + 1) / threadCount; j < upperLimit; j++)
                 {
-                    SArchivePointers[spinCount] = padding + j + (i * spacing);
-                    spinCount++;
+                    SArchivePointers[memberIndex] = padding + j + (i * spacing);
+                    memberIndex++;
                 }
             }
 
@@ -620,15 +620,15 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                             int best = GetBestPMemberIndex(mainPopHolder, fitnessPointers, p, N, localStream);
                             int popMem2 = localStream.Next(N);
-                            int popMem3 = N + sizeA;
-                            int popMem4 = localStream.Next(popMem3);
+                            int PUnionAcount = N + sizeA;
+                            int popMem4 = localStream.Next(PUnionAcount);
                             while (n == popMem2)
                             {
                                 popMem2 = localStream.Next(N);
                             }
                             while (n == popMem2 || popMem2 == popMem4)
                             {
-                                popMem4 = localStream.Next(popMem3);
+                                popMem4 = localStream.Next(PUnionAcount);
                             }
                             bool archive = false;
                             if (popMem4 > N - 1)
@@ -685,10 +685,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 Array.Copy(x, 0, trialsPopHolder, popPointer, dim);
                                 if (sizeA >= N)
                                 {
-                                    int spinner2 = localStream.Next(N);
+                                    int randomSlot = localStream.Next(N);
                                     lock (locker)
                                     {
-                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[spinner2], dim);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[randomSlot], dim);
                                     }
                                 }
                                 else if (sizeA < N)
@@ -711,7 +711,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -726,10 +726,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -772,7 +772,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             double uCr = 0.5, uF = 0.5;
@@ -781,9 +781,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -810,13 +810,13 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             double[] Scr = new double[padding + N + (threadCount * spacing)];
             double[] Sf = new double[padding + N + (threadCount * spacing)];
 
-            int spinCount = 0;
+            int memberIndex = 0;
             for (int i = 0; i < threadCount; i++)
             {
                 for (int j = N * i / threadCount, upperLimit = N * (i + 1) / threadCount; j < upperLimit; j++)
                 {
-                    SArchivePointers[spinCount] = padding + j + (i * spacing);
-                    spinCount++;
+                    SArchivePointers[memberIndex] = padding + j + (i * spacing);
+                    memberIndex++;
                 }
             }
 
@@ -903,15 +903,15 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                             int best = GetBestPMemberIndex(mainPopHolder, fitnessPointers, p, N, localStream);
                             int popMem2 = localStream.Next(N);
-                            int popMem3 = N + sizeA;
-                            int popMem4 = localStream.Next(popMem3);
+                            int PUnionAcount = N + sizeA;
+                            int popMem4 = localStream.Next(PUnionAcount);
                             while (n == popMem2)
                             {
                                 popMem2 = localStream.Next(N);
                             }
                             while (n == popMem2 || popMem2 == popMem4)
                             {
-                                popMem4 = localStream.Next(popMem3);
+                                popMem4 = localStream.Next(PUnionAcount);
                             }
                             bool archive = false;
                             if (popMem4 > N - 1)
@@ -968,10 +968,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 Array.Copy(x, 0, trialsPopHolder, popPointer, dim);
                                 if (sizeA >= N)
                                 {
-                                    int spinner2 = localStream.Next(N);
+                                    int randomSlot = localStream.Next(N);
                                     lock (locker)
                                     {
-                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[spinner2], dim);
+                                        Array.Copy(mainPopHolder, popPointer, A, populationPointers[randomSlot], dim);
                                     }
                                 }
                                 else if (sizeA < N)
@@ -994,7 +994,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -1009,10 +1009,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -1135,7 +1135,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             this.n0 = n0;
@@ -1145,9 +1145,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -1441,7 +1441,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -1456,10 +1456,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -1496,7 +1496,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             this.n0 = n0;
@@ -1506,9 +1506,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -1756,7 +1756,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -1773,10 +1773,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -1809,7 +1809,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             this.n0 = n0;
@@ -1819,9 +1819,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -2067,7 +2067,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -2082,10 +2082,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -2219,29 +2219,29 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
         /// </summary>
         private static double[] GetExpCrValues(int _dim)
         {
-            double[] t3 = new double[3];
+            double[] crValues = new double[3];
             double dim = _dim;
             // For d = 30: v1 = (1 + 1/30) / 2 ≈ 0.5167, v2 ≈ 0.275 and v3 ≈ 0.758.
             double v1 = (1 + (1 / dim)) / 2;
             double v2 = ((1 / dim) + v1) / 2;
             double v3 = (v1 + 1) / 2;
-            double[] v4 = new double[3];
-            v4[0] = v2; v4[1] = v1; v4[2] = v3;
+            double[] targets = new double[3];
+            targets[0] = v2; targets[1] = v1; targets[2] = v3;
 
-            for (int i = 0; i < t3.Length; i++)
+            for (int i = 0; i < crValues.Length; i++)
             {
                 // Only the first two coefficients and the leading one are read by the lambda. The
                 // middle entries stay 0.
                 double[] polyCoeffs = new double[_dim + 1];
                 polyCoeffs[_dim] = 1;
-                polyCoeffs[0] = (dim * v4[i]) - 1;
-                polyCoeffs[1] = -dim * v4[i];
+                polyCoeffs[0] = (dim * targets[i]) - 1;
+                polyCoeffs[1] = -dim * targets[i];
                 // x = 1 is always a root (1 − d·v + d·v − 1 = 0). The upper end 0.999999 keeps
                 // bisection away from it. The tolerance is 1e-8 and at most 100 iterations are
                 // used.
-                t3[i] = Bisection.FindRoot(x => Math.Pow(x, dim) + polyCoeffs[0] + polyCoeffs[1] * x, 0.0, 0.999999, 0.00000001, 100);
+                crValues[i] = Bisection.FindRoot(x => Math.Pow(x, dim) + polyCoeffs[0] + polyCoeffs[1] * x, 0.0, 0.999999, 0.00000001, 100);
             }
-            return t3;
+            return crValues;
         }
 
         public Result de_rand_1_bin(double F, double Cr, double[] lowerBound, double[] upperBound, int maxEvals, int dim, int N, double myEpps)
@@ -2250,16 +2250,16 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             for (int i = 0; i < lockers.Length; i++)
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -2400,7 +2400,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -2414,10 +2414,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -2450,16 +2450,16 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             for (int i = 0; i < lockers.Length; i++)
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -2596,7 +2596,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -2610,10 +2610,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -2646,7 +2646,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             CEC14Result cec14res = new CEC14Result();
@@ -2654,9 +2654,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -2809,7 +2809,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                             }
                         }
                         #endregion
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                         #endregion
                     } while (condition);
                     outerCountdown.Signal();
@@ -2824,10 +2824,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -2860,7 +2860,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             CEC14Result cec14res = new CEC14Result();
@@ -2868,9 +2868,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -3062,7 +3062,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 fCrTrial[CrPointers[n] + 1] = fCrMain[CrPointers[n] + 1];
                             }
                         }
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                     } while (condition);
                     outerCountdown.Signal();
                 }
@@ -3077,10 +3077,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -3118,16 +3118,16 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             for (int i = 0; i < lockers.Length; i++)
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -3295,7 +3295,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 fCrTrial[CrPointers[n] + 1] = fCrMain[CrPointers[n] + 1];
                             }
                         }
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                     } while (condition);
                     outerCountdown.Signal();
                 }
@@ -3309,10 +3309,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -3347,16 +3347,16 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             countdown = new CountdownEvent(threadCount);
             outerCountdown = new CountdownEvent(threadCount);
             lockers = new ManualResetEventSlim[threadCount];
-            mreslis = new ManualResetEventSlim[threadCount];
+            doneEvents = new ManualResetEventSlim[threadCount];
             condition = true;
 
             for (int i = 0; i < lockers.Length; i++)
             {
                 lockers[i] = new ManualResetEventSlim(false);
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i] = new ManualResetEventSlim(false);
+                doneEvents[i] = new ManualResetEventSlim(false);
             }
 
             long ptime = DateTime.Now.Ticks & 0x7FFFFFFF;
@@ -3524,7 +3524,7 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                                 fCrTrial[CrPointers[n] + 1] = fCrMain[CrPointers[n] + 1];
                             }
                         }
-                        mreslis[iThread].Set();
+                        doneEvents[iThread].Set();
                     } while (condition);
                     outerCountdown.Signal();
                 }
@@ -3538,10 +3538,10 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
                 {
                     lockers[i].Set();
                 }
-                for (int i = 0; i < mreslis.Length; i++)
+                for (int i = 0; i < doneEvents.Length; i++)
                 {
-                    mreslis[i].Wait();
-                    mreslis[i].Reset();
+                    doneEvents[i].Wait();
+                    doneEvents[i].Reset();
                 }
                 double[] temp = mainPopHolder;
                 mainPopHolder = trialsPopHolder;
@@ -3583,9 +3583,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.MultiThreaded
             {
                 lockers[i].Dispose();
             }
-            for (int i = 0; i < mreslis.Length; i++)
+            for (int i = 0; i < doneEvents.Length; i++)
             {
-                mreslis[i].Dispose();
+                doneEvents[i].Dispose();
             }
             GC.SuppressFinalize(this);
         }
