@@ -8,7 +8,7 @@ namespace AdaptiveDeNet.CSV
         int evals;
         double fmin;
         double elapsed;
-        double fminDIff;
+        double fminDiff;
         double[] point;
 
         public int FuncEvals
@@ -29,8 +29,8 @@ namespace AdaptiveDeNet.CSV
         }
         public double FminDiff
         {
-            get { return fminDIff; }
-            set { fminDIff = value; }
+            get { return fminDiff; }
+            set { fminDiff = value; }
         }
         public double[] Point
         {

@@ -474,10 +474,10 @@ namespace AdaptiveDeNet.DifferentialEvolution
         /// </summary>
         private double meanL(double[] Sf)
         {
-            double qubSum = 0;
+            double squareSum = 0;
             for (int i = 0; i < Sf.Length; i++)
             {
-                qubSum += Sf[i] * Sf[i];
+                squareSum += Sf[i] * Sf[i];
             }
 
             double linearSum = 0;
@@ -485,7 +485,7 @@ namespace AdaptiveDeNet.DifferentialEvolution
             {
                 linearSum += Sf[i];
             }
-            double fraction = (qubSum / linearSum);
+            double fraction = (squareSum / linearSum);
             // NaN or infinity from an empty or zero sum is reported as 0 instead of being passed
             // into the moving average.
             if (double.IsNaN(fraction) || double.IsInfinity(fraction)) { return 0; }

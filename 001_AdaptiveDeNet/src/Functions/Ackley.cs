@@ -23,9 +23,8 @@ namespace AdaptiveDeNet.Functions
         public double Feval(double[] x)
         {
             double retVal = 0, first = 0, second = 0;
-            // e is the dimension count, not Euler's number; the loops always read 30 coordinates,
-            // so x and o must have at least 30.
-            double e = 30;
+            // The loops always read 30 coordinates, so x and o must have at least 30.
+            double dim = 30;
             for (int i = 0; i < 30; i++)
             {
                 first += (x[i] - o[i]) * (x[i] - o[i]);
@@ -36,7 +35,7 @@ namespace AdaptiveDeNet.Functions
             }
 
             // Ackley form -20*exp(-0.2 term) - exp(mean cos) + 20 + e; it gives 0 when x equals o.
-            retVal = (-20 * Math.Exp((-0.2) * (Math.Sqrt(first/e)))) - (Math.Exp(second / e)) + 20 + Math.Exp(1);
+            retVal = (-20 * Math.Exp((-0.2) * (Math.Sqrt(first/dim)))) - (Math.Exp(second / dim)) + 20 + Math.E;
 
             return retVal;
         }

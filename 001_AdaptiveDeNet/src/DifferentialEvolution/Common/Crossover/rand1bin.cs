@@ -46,24 +46,24 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
 
             // Finds the lowest FEval among the three picks; a NaN FEval never replaces the current
             // choice.
-            double fmax = Double.MaxValue;
+            double fmin = Double.MaxValue;
 
-            int indMax = 0;
+            int indMin = 0;
             for (int i = 0; i < rIndices.Length; i++)
             {
 
-                if (fmax > mainPop[rIndices[i]].FEval)
+                if (fmin > mainPop[rIndices[i]].FEval)
                 {
-                    fmax = mainPop[rIndices[i]].FEval;
-                    indMax = i;
+                    fmin = mainPop[rIndices[i]].FEval;
+                    indMin = i;
                 }
             }
 
 
             // Swaps the best pick into slot 0 so it serves as the base vector, and the other two
             // form the difference.
-            int tmp = rIndices[indMax];
-            rIndices[indMax] = rIndices[0];
+            int tmp = rIndices[indMin];
+            rIndices[indMin] = rIndices[0];
             rIndices[0] = tmp;
 
             for (int j = 0; j < dim; ++j)
@@ -150,15 +150,15 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
 
             // Finds the best of r1, r2, r3 and swaps it into r1 so it becomes the base; the branch
             // first picks the better of r2 and r3, then compares it with r1.
-            int bestIndex = 0;
+            int tmp = 0;
             if (mainPop[r3].FEval > mainPop[r2].FEval)
             {
                 //r2,r1,r3
                 if (mainPop[r2].FEval < mainPop[r1].FEval)
                 {
-                    bestIndex = r1;
+                    tmp = r1;
                     r1 = r2;
-                    r2 = bestIndex;
+                    r2 = tmp;
                 }
             }
             else
@@ -166,9 +166,9 @@ namespace AdaptiveDeNet.DifferentialEvolution.Common.Crossover
                 //r3,r1,r2
                 if (mainPop[r3].FEval < mainPop[r1].FEval)
                 {
-                    bestIndex = r1;
+                    tmp = r1;
                     r1 = r3;
-                    r3 = bestIndex;
+                    r3 = tmp;
                 }
             }
 
